@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(BetterMirrors.BetterMirrors), BetterMirrors.BuildInfo.Name, BetterMirrors.BuildInfo.Version, BetterMirrors.BuildInfo.Author, BetterMirrors.BuildInfo.DownloadLink)]
+
 namespace BetterMirrors;
 public class BetterMirrors : MelonMod
 {
