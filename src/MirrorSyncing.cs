@@ -121,6 +121,8 @@ namespace BetterMirrors.Syncing
     {
         public override void Sync()
         {
+            for (int i = 0; i < Target.sharedMesh.blendShapeCount; i++)
+                Target.SetBlendShapeWeight(i, Source.GetBlendShapeWeight(i));
         }
     }
 }
