@@ -226,7 +226,7 @@ namespace UnityEngine
         public MonoBehaviour(IntPtr ptr) { }
     }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component
     {
@@ -276,8 +276,7 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * new Vector3(1, 0, 0);
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) =>
-            rotation = relativeTo == Space.Self ? rotation * Quaternion.AngleAxis(angle, axis) : Quaternion.AngleAxis(angle, axis) * rotation;
+        public void Rotate(Vector3 axis, float angle, Space relativeTo) => rotation = rotation * Quaternion.AngleAxis(angle, axis);
     }
 
     /// <summary>
