@@ -222,9 +222,9 @@ namespace BetterMirrors
 							myMirrorSyncables.Add(newSync);
 						}
 					}
-					catch (Exception)
+					catch (Exception e)
 					{
-
+						MelonLogger.Error($"ERROR setting up {type.Name} syncs: {e.Message}");
 					}
 				}
 
