@@ -42,7 +42,7 @@ namespace BetterMirrors
     }
 
     [HarmonyPatch(typeof(ZoneEvents), nameof(ZoneEvents.OnEnter))]
-    public static class ZoneEnterStupidHookingShit
+    public static class ZoneEnterForward
     {
         public static void Postfix(ZoneEvents __instance, Il2CppSLZ.Marrow.Interaction.MarrowEntity activatorEntity)
         {
@@ -56,7 +56,7 @@ namespace BetterMirrors
     }
 
     [HarmonyPatch(typeof(ZoneEvents), nameof(ZoneEvents.OnExit))]
-    public static class ZoneEnterStupidHookingShit2
+    public static class ZoneExitForward
     {
         public static void Postfix(ZoneEvents __instance, Il2CppSLZ.Marrow.Interaction.MarrowEntity activatorEntity)
         {
