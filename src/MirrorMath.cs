@@ -26,15 +26,15 @@ namespace BetterMirrors
             Vector3 reflectedPosition = originalPosition - 2 * distanceToPlane * planeNormal;
 
             // Calculate the reflected rotation
-            Vector3 reflectedEulerAngles = originalRotation * Vector3.forward;
-            Vector3 reflectedUp = originalRotation * Vector3.up;
+            Vector3 originalForward = originalRotation * Vector3.forward;
+            Vector3 originalUp = originalRotation * Vector3.up;
 
             // Reflect the forward and up directions
-            Vector3 reflectedForward = reflectedEulerAngles - 2 * Vector3.Dot(reflectedEulerAngles, planeNormal) * planeNormal;
-            Vector3 reflectedUpdated = reflectedUp - 2 * Vector3.Dot(reflectedUp, planeNormal) * planeNormal;
+            Vector3 reflectedForward = originalForward - 2 * Vector3.Dot(originalForward, planeNormal) * planeNormal;
+            Vector3 reflectedUp = originalUp - 2 * Vector3.Dot(originalUp, planeNormal) * planeNormal;
 
             // Construct the reflected rotation
-            Quaternion reflectedRotation = Quaternion.LookRotation(reflectedForward, reflectedUpdated);
+            Quaternion reflectedRotation = Quaternion.LookRotation(reflectedForward, reflectedUp);
 
             // Set the reflected transform
             target.position = reflectedPosition;
