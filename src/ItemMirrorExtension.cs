@@ -259,12 +259,12 @@ namespace BetterMirrors
 
 		public void CleanGameObjectOfUselessTypes(GameObject reflection)
 		{
-			foreach (var scriptsToRemove in TypesToRemoveFromClones)
+			foreach (var typeToRemove in TypesToRemoveFromClones)
 			{
-				Component[] componentsOfType = (Component[])reflection.GetComponentsInChildren(Il2CppType.From(scriptsToRemove));
-				foreach (var scriptToRemove in componentsOfType)
+				Component[] componentsOfType = (Component[])reflection.GetComponentsInChildren(Il2CppType.From(typeToRemove));
+				foreach (var componentToRemove in componentsOfType)
 				{
-					Destroy(scriptToRemove);
+					Destroy(componentToRemove);
 				}
 			}
 		}

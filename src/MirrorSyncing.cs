@@ -34,8 +34,7 @@ namespace BetterMirrors
         public Component[] GetComponentsInChildrenOfMyType(GameObject obj) {
             // Inactive objects are included so the source and clone lists keep the same length and
             // order for pairing by index.
-            Component[] components = obj.GetComponentsInChildren<T>(true);
-            return components;
+            return obj.GetComponentsInChildren<T>(true);
         }
 
         public virtual void Sync() { }

@@ -90,9 +90,9 @@ namespace BetterMirrors
                 // is the reflected head's negated right axis, and the -90° turn about the eye's
                 // own Y axis gives the final pose. Each eye is handled on its own, so a missing
                 // one does not stop the other.
-                Vector3 directionToHead = leftEye.position - headPosition;
+                Vector3 directionFromHead = leftEye.position - headPosition;
 
-                Quaternion targetRotation = Quaternion.LookRotation(directionToHead, -head.right); // Use head's right as up
+                Quaternion targetRotation = Quaternion.LookRotation(directionFromHead, -head.right); // Use the head's negated right as up
                 leftEye.rotation = targetRotation;
 
                 // Apply an additional 90-degree rotation around the local Y-axis
@@ -101,9 +101,9 @@ namespace BetterMirrors
 
             if (rightEye != null)
             {
-                Vector3 directionToHead = rightEye.position - headPosition;
+                Vector3 directionFromHead = rightEye.position - headPosition;
 
-                Quaternion targetRotation = Quaternion.LookRotation(directionToHead, -head.right); // Use head's right as up
+                Quaternion targetRotation = Quaternion.LookRotation(directionFromHead, -head.right); // Use the head's negated right as up
                 rightEye.rotation = targetRotation;
 
                 // Apply an additional 90-degree rotation around the local Y-axis
